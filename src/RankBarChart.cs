@@ -58,6 +58,7 @@ namespace ClassPoints.Wpf {
             t.Text = "班级积分 Top 10"; t.FontWeight = FontWeights.Bold; t.Margin = new Thickness(14, 10, 14, 2);
             Grid.SetRow(t, 0); g.Children.Add(t);
             subTitle = ChartUi.Label(11, ChartUi.BrushOf("App.Muted", "#6B7688"));
+            subTitle.Margin = new Thickness(14, 30, 14, 4); g.Children.Add(subTitle);
             var grid = new Grid(); Grid.SetRow(grid, 1); g.Children.Add(grid);
             plot = new Canvas { Background = System.Windows.Media.Brushes.Transparent };
             grid.Children.Add(plot);

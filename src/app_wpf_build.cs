@@ -356,6 +356,8 @@ namespace ClassPoints.Wpf
             Grid.SetRow(t, 0);
             g.Children.Add(t);
             subTitle = ChartUi.Label(11, ChartUi.BrushOf("App.Muted", "#6B7688"));
+            subTitle.Margin = new Thickness(14, 30, 14, 4);
+            g.Children.Add(subTitle);
             Grid plotHost = new Grid();
             Grid.SetRow(plotHost, 1);
             g.Children.Add(plotHost);
