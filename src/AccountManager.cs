@@ -24,8 +24,7 @@ namespace ClassPoints.Wpf
     /// </summary>
     public static class AccountManager
     {
-        public const int MaxFailures = 5;
-        const int LockMinutes = 5, Iterations = 100000, SaltBytes = 16, HashBytes = 32;
+        const int MaxFailures = 5, LockMinutes = 5, Iterations = 100000, SaltBytes = 16, HashBytes = 32;
 
         static List<Account> accounts = new List<Account>();
         static string lastUser = "";
