@@ -363,14 +363,14 @@ namespace ClassPoints.Wpf
             g.Children.Add(plotHost);
             plot = new Canvas { Background = Brushes.Transparent };
             plotHost.Children.Add(plot);
-            // IsHitTestVisible is false so the tooltip does not take the mouse and trigger
-            // MouseLeave on plot while hovering.
+            // The tooltip sits on the plot canvas so that OnMouseMove can place it at the cursor.
+            // IsHitTestVisible is false so it does not take the mouse while hovering.
             tip = new Border { Background = ChartUi.BrushOf("App.Text", "#1B2430"), CornerRadius = new CornerRadius(6), Padding = new Thickness(10, 7, 10, 7), Visibility = Visibility.Collapsed, IsHitTestVisible = false };
             tipText = ChartUi.Label(12, Brushes.White);
             tipText.LineHeight = 19;
             tip.Child = tipText;
             Panel.SetZIndex(tip, 10);
-            plotHost.Children.Add(tip);
+            plot.Children.Add(tip);
             emptyText = ChartUi.Label(15, ChartUi.BrushOf("App.Muted", "#6B7688"));
             emptyText.Text = "暂无数据";
             emptyText.Visibility = Visibility.Collapsed;
