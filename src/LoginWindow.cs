@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WpfControlTextBox = System.Windows.Controls.TextBox;
+using TextBox = System.Windows.Controls.TextBox;
 using TextBlock = System.Windows.Controls.TextBlock;
 using PasswordBox = System.Windows.Controls.PasswordBox;
 using Button = System.Windows.Controls.Button;
@@ -13,7 +13,7 @@ using WpfUi = ClassPoints.Wpf.Ui;
 namespace ClassPoints.Wpf {
     /// <summary>登录窗口：WPF-UI 无边框标题栏，布局来自 XAML。</summary>
     public class LoginWindow : FluentWindow {
-        WpfControlTextBox userBox;
+        TextBox userBox;
         PasswordBox pwdBox;
         TextBlock hint, footer;
         Button loginBtn;
@@ -49,7 +49,7 @@ namespace ClassPoints.Wpf {
             Grid.SetRow(body, 1); root.Children.Add(body);
             Content = root;
 
-            userBox = ChartUi.Find<WpfControlTextBox>(body, "UserBox");
+            userBox = ChartUi.Find<TextBox>(body, "UserBox");
             pwdBox = ChartUi.Find<PasswordBox>(body, "PwdBox");
             hint = ChartUi.Find<TextBlock>(body, "Hint");
             footer = ChartUi.Find<TextBlock>(body, "Footer");
@@ -93,7 +93,7 @@ namespace ClassPoints.Wpf {
             sp.Children.Add(WpfUi.Txt("班级积分统计系统", 22, true, null));
             sp.Children.Add(WpfUi.Txt("请登录以继续", 12.5, false, WpfUi.Muted));
             sp.Children.Add(WpfUi.Txt("用户名", 12.5, false, WpfUi.Muted));
-            userBox = new WpfControlTextBox { Height = 38, FontSize = 14, Margin = new Thickness(0, 6, 0, 12) };
+            userBox = new TextBox { Height = 38, FontSize = 14, Margin = new Thickness(0, 6, 0, 12) };
             sp.Children.Add(userBox);
             sp.Children.Add(WpfUi.Txt("密码", 12.5, false, WpfUi.Muted));
             pwdBox = new PasswordBox { Height = 38, FontSize = 14, Margin = new Thickness(0, 6, 0, 12) };

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using WpfControlTextBox = System.Windows.Controls.TextBlock;
 
 namespace ClassPoints.Wpf {
     /// <summary>班级积分 Top10：横向条形图，布局来自 XAML。</summary>
@@ -21,19 +20,19 @@ namespace ClassPoints.Wpf {
         /// Fixed pool of ten rows, created once and reused on every redraw; rows past the data
         /// count are blanked, not removed.
         /// </summary>
-        readonly WpfControlTextBox[] names = new WpfControlTextBox[10];
+        readonly TextBlock[] names = new TextBlock[10];
         readonly Rectangle[] bars = new Rectangle[10];
         readonly TextBlock[] scores = new TextBlock[10];
-        readonly System.Windows.Shapes.Line[] vGrid = new System.Windows.Shapes.Line[5];
-        readonly WpfControlTextBox[] xTicks = new WpfControlTextBox[5];
-        System.Windows.Shapes.Line baseLine; TextBlock baseHint;
-        WpfControlTextBox legendOk, legendLow; Rectangle swatchOk, swatchLow;
+        readonly Line[] vGrid = new Line[5];
+        readonly TextBlock[] xTicks = new TextBlock[5];
+        Line baseLine; TextBlock baseHint;
+        TextBlock legendOk, legendLow; Rectangle swatchOk, swatchLow;
         Brush accentBrush, lowBrush, gridBrush, textBrush, baseBrush;
         List<RankItem> data = new List<RankItem>();
         double maxScore = 66;
 
         public RankBarChart() {
-            Background = System.Windows.Media.Brushes.White;
+            Background = Brushes.White;
             // The XAML layout is optional: if it fails to load or has no "Plot" canvas, an
             // equivalent tree is built in code so the element pools always have a parent.
             if (ChartUi.LoadLayout("RankBarChart.xaml") is Grid g) {
@@ -51,7 +50,7 @@ namespace ClassPoints.Wpf {
         }
 
         void BuildFallback() {
-            Grid g = new Grid { Background = System.Windows.Media.Brushes.White };
+            Grid g = new Grid { Background = Brushes.White };
             g.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             g.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
             var t = ChartUi.Label(14, ChartUi.BrushOf("App.Text", "#1B2430"));
@@ -60,7 +59,7 @@ namespace ClassPoints.Wpf {
             subTitle = ChartUi.Label(11, ChartUi.BrushOf("App.Muted", "#6B7688"));
             subTitle.Margin = new Thickness(14, 30, 14, 4); g.Children.Add(subTitle);
             var grid = new Grid(); Grid.SetRow(grid, 1); g.Children.Add(grid);
-            plot = new Canvas { Background = System.Windows.Media.Brushes.Transparent };
+            plot = new Canvas { Background = Brushes.Transparent };
             grid.Children.Add(plot);
             emptyText = ChartUi.Label(15, ChartUi.BrushOf("App.Muted", "#6B7688"));
             emptyText.Text = "暂无数据"; emptyText.Visibility = Visibility.Collapsed;
@@ -77,12 +76,12 @@ namespace ClassPoints.Wpf {
             textBrush = ChartUi.BrushOf("App.Muted", "#6B7688");
             baseBrush = ChartUi.BrushOf("App.Border", "#E3E9F1");
             for (int i = 0; i < 5; i++) {
-                vGrid[i] = new System.Windows.Shapes.Line { Stroke = gridBrush, StrokeThickness = 1 };
+                vGrid[i] = new Line { Stroke = gridBrush, StrokeThickness = 1 };
                 plot.Children.Add(vGrid[i]);
                 xTicks[i] = ChartUi.Label(10, textBrush);
                 plot.Children.Add(xTicks[i]);
             }
-            baseLine = new System.Windows.Shapes.Line { Stroke = baseBrush, StrokeThickness = 1.4,
+            baseLine = new Line { Stroke = baseBrush, StrokeThickness = 1.4,
                 StrokeDashArray = new DoubleCollection(new double[] { 4, 4 }) };
             plot.Children.Add(baseLine);
             baseHint = ChartUi.Label(10, textBrush); baseHint.Text = "基础分 60"; plot.Children.Add(baseHint);
