@@ -20,9 +20,9 @@ namespace ClassPoints.Wpf {
         /// Fixed pool of ten rows, created once and reused on every redraw; rows past the data
         /// count are blanked, not removed.
         /// </summary>
-        readonly TextBlock[] names = new TextBlock[10];
-        readonly Rectangle[] bars = new Rectangle[10];
-        readonly TextBlock[] scores = new TextBlock[10];
+        readonly TextBlock[] names = new TextBlock[StatHelper.TopCount];
+        readonly Rectangle[] bars = new Rectangle[StatHelper.TopCount];
+        readonly TextBlock[] scores = new TextBlock[StatHelper.TopCount];
         readonly Line[] vGrid = new Line[5];
         readonly TextBlock[] xTicks = new TextBlock[5];
         Line baseLine; TextBlock baseHint;
@@ -85,7 +85,7 @@ namespace ClassPoints.Wpf {
                 StrokeDashArray = new DoubleCollection(new double[] { 4, 4 }) };
             plot.Children.Add(baseLine);
             baseHint = ChartUi.Label(10, textBrush); baseHint.Text = "基础分 60"; plot.Children.Add(baseHint);
-            for (int i = 0; i < 10; i++) {
+            for (int i = 0; i < StatHelper.TopCount; i++) {
                 names[i] = ChartUi.Label(12, ChartUi.BrushOf("App.Text", "#1B2430")); plot.Children.Add(names[i]);
                 bars[i] = new Rectangle { Height = 18, RadiusX = 4, RadiusY = 4, Fill = accentBrush }; plot.Children.Add(bars[i]);
                 scores[i] = ChartUi.Label(12, ChartUi.BrushOf("App.Text", "#1B2430"));
@@ -112,7 +112,7 @@ namespace ClassPoints.Wpf {
             bool any = StatHelper.HasAnyData();
             if (subTitle != null) subTitle.Text = "筛选 " + AppCore.FilterRange + " / " + AppCore.FilterType + "  ·  按范围内积分取前 10 名";
             if (emptyText != null) emptyText.Visibility = any ? Visibility.Collapsed : Visibility.Visible;
-            for (int i = 0; i < 10; i++) {
+            for (int i = 0; i < StatHelper.TopCount; i++) {
                 // Row visibility follows HasAnyData, not data.Count, so with data present the
                 // empty rows stay visible but carry blank text and zero width.
                 Visibility v = any ? Visibility.Visible : Visibility.Collapsed;
@@ -145,8 +145,8 @@ namespace ClassPoints.Wpf {
             Canvas.SetLeft(baseHint, Math.Min(bx + 4, pw - 66)); Canvas.SetTop(baseHint, 6);
             // Bars are at most 18 px high and take no more than 62% of their row, so shorter plots
             // get thinner bars with gaps between them.
-            double rowH = h / 10.0, maxBar = Math.Min(18, rowH * 0.62);
-            for (int i = 0; i < 10; i++) {
+            double rowH = h / StatHelper.TopCount, maxBar = Math.Min(18, rowH * 0.62);
+            for (int i = 0; i < StatHelper.TopCount; i++) {
                 double by = T + rowH * i + (rowH - maxBar) / 2;
                 if (i < data.Count) {
                     RankItem it = data[i];
