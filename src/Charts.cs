@@ -88,8 +88,7 @@ namespace ClassPoints.Wpf
 
         public static List<RankItem> BuildTop10()
         {
-            List<RankItem> all = BuildRanking();
-            return all.Take(TopCount).ToList();
+            return BuildRanking().Take(TopCount).ToList();
         }
 
         public static List<RankItem> BuildRanking()
@@ -119,8 +118,7 @@ namespace ClassPoints.Wpf
             }
             // Higher scores rank first, and ties are ordered by ascending seat so the order stays
             // stable.
-            List<RankItem> rank = list.OrderByDescending(x => x.Score).ThenBy(x => x.Seat).ToList();
-            return rank;
+            return list.OrderByDescending(x => x.Score).ThenBy(x => x.Seat).ToList();
         }
 
         public static bool HasAnyData()
@@ -208,8 +206,7 @@ namespace ClassPoints.Wpf
                 List<string> names = new List<string>();
                 foreach (int sd in mapSeats[key])
                 {
-                    int q = sd;
-                    Student f = AppCore.students.FirstOrDefault(x => x.Seat == q);
+                    Student f = AppCore.students.FirstOrDefault(x => x.Seat == sd);
                     if (f != null && f.Name != "") names.Add(f.Name);
                 }
                 // Up to five names are joined. Beyond five, the first five appear followed by the
@@ -219,8 +216,7 @@ namespace ClassPoints.Wpf
             }
             // First-seen order is kept in 'order' only to build the list. The final order is by
             // total descending, then by count descending.
-            List<SubReasonStat> sorted = list.OrderByDescending(x => x.Total).ThenByDescending(x => x.Count).ToList();
-            return sorted;
+            return list.OrderByDescending(x => x.Total).ThenByDescending(x => x.Count).ToList();
         }
 
         private static string GroupOfReason(string item)
@@ -243,7 +239,7 @@ namespace ClassPoints.Wpf
                 if (app != null)
                 {
                     object v = app.TryFindResource(key);
-                    if (v is Brush) return (Brush)v;
+                    if (v is Brush brush) return brush;
                 }
             }
             catch { }
@@ -338,9 +334,9 @@ namespace ClassPoints.Wpf
 
             BuildElements();
 
-            SizeChanged += (param0, param1) => { Redraw(); };
+            SizeChanged += delegate { Redraw(); };
             plot.MouseMove += OnMouseMove;
-            plot.MouseLeave += (param0, param1) => { HideTip(); };
+            plot.MouseLeave += delegate { HideTip(); };
             Refresh();
         }
 
@@ -500,9 +496,8 @@ namespace ClassPoints.Wpf
                 Canvas.SetLeft(yRight[i], L + pw + 6); Canvas.SetTop(yRight[i], y - 7);
             }
 
-            // Tick indices must stay inside the TrendDays-point list. The last one, 29, is
-            // TrendDays - 1 and has to change if TrendDays changes.
-            int[] idxs = { 0, 5, 10, 15, 20, 25, 29 };
+            // Tick indices must stay inside the TrendDays-point list; the last one is its last day.
+            int[] idxs = { 0, 5, 10, 15, 20, 25, StatHelper.TrendDays - 1 };
             for (int i = 0; i < 7; i++)
             {
                 double x = xp(idxs[i]);
