@@ -24,7 +24,9 @@ namespace ClassPoints.Wpf
     /// </summary>
     public static class AccountManager
     {
-        const int MaxFailures = 5, LockMinutes = 5, Iterations = 100000, SaltBytes = 16, HashBytes = 32;
+        /// <summary>How long five failures in a row lock sign-in.</summary>
+        public const int LockMinutes = 5;
+        const int MaxFailures = 5, Iterations = 100000, SaltBytes = 16, HashBytes = 32;
 
         static List<Account> accounts = new List<Account>();
         static string lastUser = "";

@@ -136,7 +136,7 @@ namespace ClassPoints.Wpf {
                     a == null ? "-" : PermissionManager.RoleKey(a.Role));
                 // The lock is checked again after counting this failure, so the attempt that
                 // triggers the lock reports it right away.
-                if (AccountManager.IsLocked(out remain)) hint.Text = "密码错误。连续失败 5 次，已锁定 " + 5 + " 分钟。";
+                if (AccountManager.IsLocked(out remain)) hint.Text = "密码错误。连续失败 5 次，已锁定 " + AccountManager.LockMinutes + " 分钟。";
                 else hint.Text = "用户名或密码不正确，还可尝试 " + AccountManager.RemainingAttempts + " 次。";
                 hint.Foreground = WpfUi.Sub;
                 // The password is cleared after every failure, but the user name is kept.
